@@ -20,5 +20,11 @@ namespace AiSleepView
             DetailsPage detailsPage = new DetailsPage();
             mainFrame.NavigationService.Navigate(detailsPage);
         }
+
+        /// <summary>戻るボタン: ウインドウを閉じる</summary>
+        private void btnBack_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

@@ -96,6 +96,12 @@ namespace AiSleepView
 
         }
 
+        /// <summary>戻るボタン: ウインドウを閉じる</summary>
+        private void btnBack_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
             //印刷前確認ダイアログを表示

@@ -6,6 +6,7 @@ using System.Net;
 using NLog;
 using System.IO;
 using System.IO.Compression;
+using EQCViewer.Common;
 
 namespace EQCViewer
 {
@@ -284,7 +285,7 @@ namespace EQCViewer
             int statusCode = 0;
             JObject vodResult = null;
             if (!execEQCApiMethod("stream/vodurl", this.HTTP_GET, accessToken, query, null, out vodResult, out statusCode))
-                return true;
+                return false;
             // Only vodAppname is filled; vodServer is left as it is.
             serverInfo.vodAppname = (String)vodResult["vodurl"]["appname"];
             return true;
