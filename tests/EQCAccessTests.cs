@@ -55,6 +55,10 @@ namespace Viewers.Tests
             Token refused = new Token();
             Assert.False(_access.api_login(new EQCUserInfo { userEmail = "viewer@example.com", userPassword = "wrong" }, ref refused));
             Assert.Equal(String.Empty, refused.accessToken);
+
+            // no server: the call fails instead of throwing
+            _server.Stop();
+            Assert.False(_access.api_login(new EQCUserInfo { userEmail = "viewer@example.com", userPassword = "secret" }, ref refused));
         }
 
         [Fact]
@@ -80,6 +84,7 @@ namespace Viewers.Tests
         public void Camera_lookup_reads_contract_and_plan_and_fails_for_an_unknown_serial()
         {
             Token token = signIn();
+            _server.SetContractStatus(DEVICE_ID, "running");
             DeviceInfo deviceInfo = new DeviceInfo();
             Assert.True(_access.api_deviceList(token.accessToken, "CAM-0001", ref deviceInfo));
             Assert.Equal(DEVICE_ID, deviceInfo.deviceId);

@@ -1,6 +1,7 @@
 // Stand-in for the camera cloud API that EQCAccess calls (see Program.cs). State: the accounts,
-// the cameras with their contract, stream and setting values, their events and recordings (times
-// kept as minutes before the stand-in started), and the tokens and download requests it handed out.
+// the cameras with their plan, stream and setting values, their events and recordings (times kept
+// as minutes before the stand-in started), and the tokens and download requests it handed out.
+// The contract is billing: it answers unpaid ("expired") unless a test's own call sets it.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -28,6 +29,7 @@ namespace ServiceStub
         private readonly Dictionary<string, string> _accessTokens = new Dictionary<string, string>();
         private readonly Dictionary<string, string> _refreshTokens = new Dictionary<string, string>();
         private readonly Dictionary<string, JObject> _downloads = new Dictionary<string, JObject>();
+        private readonly Dictionary<string, string> _contractStatus = new Dictionary<string, string>();
 
         public CameraApi(JObject data, string baseDir, DateTime startedUtc)
         {
@@ -56,6 +58,15 @@ namespace ServiceStub
                 item["duration"] = (long)rec["seconds"] * 1000;
                 item["server"] = rec["server"];
                 _recordings.Add(item);
+            }
+        }
+
+        /// <summary>Sets a camera's contract status; only tests call this.</summary>
+        public void SetContractStatus(string deviceId, string status)
+        {
+            lock (this)
+            {
+                _contractStatus[deviceId] = status;
             }
         }
 
@@ -98,7 +109,11 @@ namespace ServiceStub
                     {
                         ["deviceid"] = d["deviceid"],
                         ["status"] = d["status"],
-                        ["contract"] = d["contract"]
+                        ["contract"] = new JObject
+                        {
+                            ["status"] = _contractStatus.ContainsKey((string)d["deviceid"]) ? _contractStatus[(string)d["deviceid"]] : "expired",
+                            ["plan"] = d["plan"]
+                        }
                     }));
                     return Reply.Json(200, new JObject { ["total"] = list.Count, ["list"] = list });
                 }

@@ -58,6 +58,12 @@ namespace ServiceStub
             thread.Start();
         }
 
+        /// <summary>Sets a camera's contract status, which is unpaid otherwise; only tests call this.</summary>
+        public void SetContractStatus(string deviceId, string status)
+        {
+            _cameraApi.SetContractStatus(deviceId, status);
+        }
+
         public void Stop()
         {
             _listener.Close();
