@@ -72,18 +72,18 @@ namespace ServiceStub
 
         public Reply Handle(string method, string api, NameValueCollection query, string body, string authorization, string authority)
         {
+            JObject payload = String.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body);
             lock (this)
             {
                 if (method == "POST" && api == "login")
                 {
-                    JObject login = JObject.Parse(body);
-                    bool known = _accounts.Any(a => (string)a["username"] == (string)login["username"]
-                                                 && (string)a["password"] == (string)login["password"]);
-                    return known ? issueTokens((string)login["username"]) : Reply.Error(401, "invalid credentials");
+                    bool known = _accounts.Any(a => (string)a["username"] == (string)payload["username"]
+                                                 && (string)a["password"] == (string)payload["password"]);
+                    return known ? issueTokens((string)payload["username"]) : Reply.Error(401, "invalid credentials");
                 }
                 if (method == "POST" && api == "token")
                 {
-                    string refreshToken = (string)JObject.Parse(body)["refresh_token"];
+                    string refreshToken = (string)payload["refresh_token"];
                     string owner;
                     if (refreshToken == null || !_refreshTokens.TryGetValue(refreshToken, out owner))
                     {
@@ -133,17 +133,17 @@ namespace ServiceStub
                 }
 
                 // 以降はカメラ単位の呼び出し
-                string deviceId = method == "POST" && api == "sleep/notify/event" ? (string)JObject.Parse(body)["deviceid"] : query["deviceid"];
+                string deviceId = method == "POST" && api == "sleep/notify/event" ? (string)payload["deviceid"] : query["deviceid"];
                 JObject device = (JObject)_devices.FirstOrDefault(d => (string)d["deviceid"] == deviceId);
                 if (device == null)
                 {
                     return Reply.Error(404, "unknown device");
                 }
-                return handleDevice(method, api, query, body, authority, device);
+                return handleDevice(method, api, query, payload, authority, device);
             }
         }
 
-        private Reply handleDevice(string method, string api, NameValueCollection query, string body, string authority, JObject device)
+        private Reply handleDevice(string method, string api, NameValueCollection query, JObject payload, string authority, JObject device)
         {
             string deviceId = (string)device["deviceid"];
             switch (method + " " + api)
@@ -157,7 +157,7 @@ namespace ServiceStub
                 case "GET device/setting/get":
                     return Reply.Json(200, device["setting"]);
                 case "POST device/setting/set":
-                    ((JObject)device["setting"]).Merge(JObject.Parse(body), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+                    ((JObject)device["setting"]).Merge(payload, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
                     return Reply.Json(200, new JObject());
                 case "GET device/eventlist":
                     {
@@ -169,7 +169,7 @@ namespace ServiceStub
                         return Reply.Json(200, new JObject { ["total"] = list.Count, ["list"] = list });
                     }
                 case "POST sleep/notify/event":
-                    foreach (JObject ev in JObject.Parse(body)["events"])
+                    foreach (JObject ev in payload["events"])
                     {
                         _events.Add(new JObject { ["deviceid"] = deviceId, ["type"] = ev["type"], ["timestamp"] = ev["timestamp"] });
                     }
