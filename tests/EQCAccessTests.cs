@@ -56,6 +56,10 @@ namespace Viewers.Tests
             Assert.False(_access.api_login(new EQCUserInfo { userEmail = "viewer@example.com", userPassword = "wrong" }, ref refused));
             Assert.Equal(String.Empty, refused.accessToken);
 
+            // a password with multibyte characters reaches the server whole
+            Token multibyte = new Token();
+            Assert.True(_access.api_login(new EQCUserInfo { userEmail = "care@example.com", userPassword = "パスワード" }, ref multibyte));
+
             // no server: the call fails instead of throwing
             _server.Stop();
             Assert.False(_access.api_login(new EQCUserInfo { userEmail = "viewer@example.com", userPassword = "secret" }, ref refused));

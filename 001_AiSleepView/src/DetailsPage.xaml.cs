@@ -450,16 +450,16 @@ namespace AiSleepView
                         {
                             double fluctuating = double.Parse(json.data[0].FLUCTUATION);
                             string imagepath = "";
-                            // 0.8 to 1.0 shows Status_No1. 1.1 and above, 0.7 up to 0.8, and 0.6
-                            // and below show Status_No8. double.Parse uses the current culture, so
-                            // the decimal separator must match it.
-                            if (fluctuating >= 1.1)
+                            // 0.8 to 1.0 shows Status_No1. Above 1.0, 0.7 up to 0.8, and below
+                            // 0.7 show Status_No8. double.Parse uses the current culture, so the
+                            // decimal separator must match it.
+                            if (fluctuating > 1.0)
                                 imagepath = "Resources/Status_No8.png";
                             else if (fluctuating >= 0.8 && fluctuating <= 1.0)
                                 imagepath = "Resources/Status_No1.png";
                             else if (fluctuating >= 0.7 && fluctuating < 0.8)
                                 imagepath = "Resources/Status_No8.png";
-                            else if (fluctuating <= 0.6)
+                            else if (fluctuating < 0.7)
                                 imagepath = "Resources/Status_No8.png";
                             var image = new BitmapImage();
                             image.BeginInit();
@@ -484,15 +484,14 @@ namespace AiSleepView
                         int index = 0;
                         String timesleep;
 
-                        for (int i = 0; i < (int)cvSleepGph.Width; i++)
+                        for (int i = 0; i < (int)cvSleepGph.Width && index + gph_cnt <= arrtype.Length; i++)
                         {
                             Line line = new Line();
                             line.Stroke = new SolidColorBrush(Color.FromArgb(255, 0, 176, 240));
 
                             string[] stepdata = new string[gph_cnt];
-                            // Array.Copy throws ArgumentException when DATA has fewer than 720 ×
-                            // gph_cnt entries, so the report must hold at least one entry per
-                            // column.
+                            // With fewer than 720 entries the band stops after the last one,
+                            // and the remaining columns stay empty.
                             Array.Copy(arrtype, index, stepdata, 0, gph_cnt);
                             int typeN = getSleepType(stepdata);
                             index += gph_cnt;
@@ -817,7 +816,7 @@ namespace AiSleepView
             // over between the two slices, so a run ending at 419 and one starting at 1140 count
             // once.
             bool zero_Flg = false;
-            for (int j = 0; j < 420; j++)
+            for (int j = 0; j < 420 && j < arrSleepData.Length; j++)
             {
                 switch (arrSleepData[j])
                 {
@@ -884,8 +883,8 @@ namespace AiSleepView
         /// </summary>
         private string getHttpServerData(string url)
         {
-            // Returns an empty string on timeout or any error. Only the last line of the body is
-            // kept, so the JSON must arrive on a single line.
+            // Returns an empty string on timeout or any error. The body's lines are joined into
+            // one string.
             string strResult = string.Empty;
 
             // HttpWebRequestの作成
@@ -905,7 +904,7 @@ namespace AiSleepView
                     {
                         while (readerStream.Peek() > -1)
                         {
-                            strResult = readerStream.ReadLine();
+                            strResult += readerStream.ReadLine();
                         }
                     }
                 }
@@ -968,6 +967,7 @@ namespace AiSleepView
                 image2.Source = bitmapimage;
                 st.Close();
             }
+            image.Dispose();
 
             BarGraph graphHR = new BarGraph(chartBarGraph1);
             graphHR.Xmax = 145;
@@ -992,6 +992,7 @@ namespace AiSleepView
                 image1.Source = bitmapimage;
                 st.Close();
             }
+            bitmap1.Dispose();
 
         }
 
@@ -1036,6 +1037,7 @@ namespace AiSleepView
                 image2.Source = bitmapimage;
                 st.Close();
             }
+            image.Dispose();
 
             BarGraph graphHR = new BarGraph(chartBarGraph1);
             graphHR.Xmax = 145;
@@ -1060,6 +1062,7 @@ namespace AiSleepView
                 image1.Source = bitmapimage;
                 st.Close();
             }
+            bitmap1.Dispose();
         }
 
         private void chart_PostPaint(object sender, System.Windows.Forms.DataVisualization.Charting.ChartPaintEventArgs e)
@@ -1070,8 +1073,11 @@ namespace AiSleepView
             // gives 938.
             int x = 179 + timeIndex * 33;
             graphics.DrawRectangle(redPen, x, 42, 36, 166);
+            redPen.Dispose();
 
-            sleep_graph_view();
+            // Without details the page has no sleep band to mark.
+            if (cvSleepGph != null)
+                sleep_graph_view();
         }
 
         /// <summary>
@@ -1096,6 +1102,7 @@ namespace AiSleepView
                 image1.Source = bitmapimage;
                 st.Close();
             }
+            bitmap1.Dispose();
         }
 
         /// <summary>
@@ -1119,6 +1126,7 @@ namespace AiSleepView
                 image2.Source = bitmapimage;
                 st.Close();
             }
+            image.Dispose();
 
         }
         private void sleep_graph_view()

@@ -340,7 +340,7 @@ namespace AiSleepView
                                 double fluctuation = double.Parse(input.data[targetIndex].FLUCTUATION);
                                 string fluctuationImgSource = "";
 
-                                if (fluctuation >= 1.1)
+                                if (fluctuation > 1.0)
                                 {
                                     fluctuationImgSource = "Resources/Status_No8.png";
                                 }
@@ -352,7 +352,7 @@ namespace AiSleepView
                                 {
                                     fluctuationImgSource = "Resources/Status_No8.png";
                                 }
-                                else if (fluctuation <= 0.6)
+                                else if (fluctuation < 0.7)
                                 {
                                     fluctuationImgSource = "Resources/Status_No8.png";
                                 }
@@ -375,7 +375,7 @@ namespace AiSleepView
                             if (stride == 0) { stride = 1; }
 
                             int cpIndex = 0;
-                            for (int j = 0; j < canvas.Width; j++)
+                            for (int j = 0; j < canvas.Width && cpIndex + stride <= sleep_data.Length; j++)
                             {
                                 System.Windows.Shapes.Line line = new System.Windows.Shapes.Line();
                                 line.Stroke = new SolidColorBrush(Color.FromArgb(255, 0, 176, 240));
@@ -512,7 +512,7 @@ namespace AiSleepView
             bool isOutofBed = false;
 
             //先頭から7時間分の睡眠データを解析
-            for (int i = 0; i < 7 * 60; i++)
+            for (int i = 0; i < 7 * 60 && i < arrSleepData.Length; i++)
             {
                 switch (arrSleepData[i])
                 {
@@ -1083,7 +1083,7 @@ namespace AiSleepView
                         {
                             while (stream.Peek() > -1)
                             {
-                                resultText = stream.ReadLine();
+                                resultText += stream.ReadLine();
                             }
 
                         }

@@ -432,7 +432,7 @@ namespace AiSleepView
                             if (jsonReport.data[0].FLUCTUATION != null) {
                                 double fluctuation = double.Parse(jsonReport.data[0].FLUCTUATION);
                                 String sstimgfile = "";
-                                if (fluctuation >= 1.1)
+                                if (fluctuation > 1.0)
                                 {
                                     sstimgfile = "Resources/Status_No8.png";
                                 }
@@ -444,7 +444,7 @@ namespace AiSleepView
                                 {
                                     sstimgfile = "Resources/Status_No8.png";
                                 }
-                                else if(fluctuation <= 0.6)
+                                else if(fluctuation < 0.7)
                                 {
                                     sstimgfile = "Resources/Status_No8.png";
                                 }
@@ -464,7 +464,7 @@ namespace AiSleepView
                             }
                             int length = 0;
 
-                            for (int xCanvas = 0; xCanvas < (int)_canvas.Width; xCanvas++)
+                            for (int xCanvas = 0; xCanvas < (int)_canvas.Width && length + xSize <= arrtype.Length; xCanvas++)
                             {
 
                                 Line _line = new Line();
@@ -598,7 +598,7 @@ namespace AiSleepView
 
             //正午から翌日の正午までが「1日」のデータになっているので
             //分割して配列へ格納しデータを集計対象に合わせて並び替えているところから開始する
-            for (int index = 0; index < 420; index++)
+            for (int index = 0; index < 420 && index < arrSleepData.Length; index++)
             {
                 if (arrSleepData[index].Equals("1"))
                 {
@@ -700,7 +700,7 @@ namespace AiSleepView
                     {
                         while (sr.Peek() > -1)
                         {
-                            result = sr.ReadLine();
+                            result += sr.ReadLine();
                         }
                     }
                 }

@@ -116,11 +116,13 @@ namespace AiSleepView
                 Close();
 
                 //印刷を実行する
+                LocalPrintServer localPrintServer = null;
+                PrintQueue printQue = null;
                 try
                 {
 
-                    LocalPrintServer localPrintServer = new LocalPrintServer();
-                    PrintQueue printQue = localPrintServer.DefaultPrintQueue;
+                    localPrintServer = new LocalPrintServer();
+                    printQue = localPrintServer.DefaultPrintQueue;
                     XpsDocumentWriter xpsDocWriter = PrintQueue.CreateXpsDocumentWriter(printQue);
                     PrintTicket printTicket = printQue.DefaultPrintTicket;
                     printTicket.PageMediaSize = new PageMediaSize(PageMediaSizeName.ISOA4);
@@ -185,6 +187,12 @@ namespace AiSleepView
                     // Any failure, such as having no default printer, is shown here after the
                     // window has already closed.
                     MessageBox.Show(ex.Message);
+                }
+                finally
+                {
+                    // 印刷システムのハンドルを解放する
+                    if (printQue != null) printQue.Dispose();
+                    if (localPrintServer != null) localPrintServer.Dispose();
                 }
             }
         }

@@ -685,29 +685,38 @@ namespace EQCViewer
             // null, which workerCompleted would then dereference.
             string workerName = ((WorkerArgs)e.Argument).workerName;
 
-            switch (workerName)
+            try
             {
-                case "changeCameraWorker":
-                    changeCameraWorker(sender, e);
-                    break;
-                case "getCameraInfoWorker":
-                    getCameraInfoWorker(sender, e);
-                    break;
-                case "updateAccessTokenWorker":
-                    updateAccessTokenWorker(sender, e);
-                    break;
-                case "getEventListWorker":
-                    getEventListWorker(sender, e);
-                    break;
-                case "liveWorker":
-                    liveWorker(sender, e);
-                    break;
-                case "vodWorker":
-                    vodWorker(sender, e);
-                    break;
-                case "downloadWorker":
-                    downloadWorker(sender, e);
-                    break;
+                switch (workerName)
+                {
+                    case "changeCameraWorker":
+                        changeCameraWorker(sender, e);
+                        break;
+                    case "getCameraInfoWorker":
+                        getCameraInfoWorker(sender, e);
+                        break;
+                    case "updateAccessTokenWorker":
+                        updateAccessTokenWorker(sender, e);
+                        break;
+                    case "getEventListWorker":
+                        getEventListWorker(sender, e);
+                        break;
+                    case "liveWorker":
+                        liveWorker(sender, e);
+                        break;
+                    case "vodWorker":
+                        vodWorker(sender, e);
+                        break;
+                    case "downloadWorker":
+                        downloadWorker(sender, e);
+                        break;
+                }
+            }
+            catch (Exception)
+            {
+                // A worker that throws keeps the result it set first, so its completed handler
+                // still runs and shows the error instead of rethrowing on the UI thread.
+                ((BackgroundWorkerResult)e.Result).resultCode = ResultCode.RESULT_ERROR_UNKNOWN;
             }
         }
 
@@ -1674,8 +1683,10 @@ namespace EQCViewer
         {
             try
             {
-                WebClient webClient = new WebClient();
-                webClient.DownloadFile(url, outFile);
+                using (WebClient webClient = new WebClient())
+                {
+                    webClient.DownloadFile(url, outFile);
+                }
                 return true;
             }
             catch (Exception ex)
@@ -1726,6 +1737,7 @@ namespace EQCViewer
                     // awaited. Their exit codes are not checked, and a failure only surfaces when
                     // File.Copy finds no cut.mp4.
                     process.WaitForExit();
+                    process.Dispose();
 
                     // ffmpeg -ss 90 -t 240 -i input.mp4 -vcodec copy -acodec copy output.mp4
                     arguments = string.Format("-ss {0} -t {1} -i {2}  -c copy {3} -y", offset / 1000, duration / 1000, UNION_MP4, CUT_OUT_MP4);
@@ -1741,6 +1753,7 @@ namespace EQCViewer
                     process.StartInfo = processStartInfo;
                     process.Start();
                     process.WaitForExit();
+                    process.Dispose();
 
                     // ダウンロードフォルダをシェルから取得する
                     var shell = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));

@@ -112,8 +112,9 @@ namespace EQCViewer
             string postString = String.Empty;
             if(null != jsonRequestPayload)
                 postString = Newtonsoft.Json.JsonConvert.SerializeObject(jsonRequestPayload, Newtonsoft.Json.Formatting.None);
-            // Zero when there is no payload, so GET requests write no body.
-            webRequest.ContentLength = postString.Length;
+            // Zero when there is no payload, so GET requests write no body. The body is written
+            // as UTF-8, so the length is its byte count.
+            webRequest.ContentLength = System.Text.Encoding.UTF8.GetByteCount(postString);
 
             try
             {
@@ -456,7 +457,7 @@ namespace EQCViewer
                 if(vodData.duration>0)
                     vodFileList.Add(vodData);
             }
-            vodFileList.Sort((a, b) => (int)(a.timestamp - b.timestamp));
+            vodFileList.Sort((a, b) => a.timestamp.CompareTo(b.timestamp));
             return true;
         }
         /// <summary>
@@ -488,7 +489,7 @@ namespace EQCViewer
                     eventList.Add(eventData);
                 }
             }
-            eventList.Sort((a, b) => (int)(b.timestamp - a.timestamp));
+            eventList.Sort((a, b) => b.timestamp.CompareTo(a.timestamp));
             return true;
         }
         /// <summary>
