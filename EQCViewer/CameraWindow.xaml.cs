@@ -177,8 +177,8 @@ namespace EQCViewer
         bool _isWindowClosing;
 
         // IDトークンのリフレッシュ間隔
-        private DispatcherTimer timerRefshreToken;
-        private const long TIME_INTERVAL_MS_REFSHRE_TOKEN = 30 * 60 * 1000;     // 30分
+        private DispatcherTimer timerRefreshToken;
+        private const long TIME_INTERVAL_MS_REFRESH_TOKEN = 30 * 60 * 1000;     // 30分
 
         // ライブ再生停止タイマー
         private DispatcherTimer timerStopLive;
@@ -217,12 +217,12 @@ namespace EQCViewer
             _iniFile = new IniFile(_iniFilePath);
 
             // IDトークンのリフレッシュ間隔
-            timerRefshreToken = new DispatcherTimer();
+            timerRefreshToken = new DispatcherTimer();
             // The timer ticks every minute. The 30-minute rule is applied in the handler, not by
             // the interval.
-            timerRefshreToken.Interval = new TimeSpan(0, 1, 0);
-            timerRefshreToken.Tick += procUpdateAccessTokenTimer;
-            timerRefshreToken.Start();
+            timerRefreshToken.Interval = new TimeSpan(0, 1, 0);
+            timerRefreshToken.Tick += procUpdateAccessTokenTimer;
+            timerRefreshToken.Start();
 
             // Liveタイムアウト
             int timeoutSec = _iniFile.getValueInt(SECTION_EQC, KEY_EQC_LIVE_TIMEOUT, TIME_OUT_SECOND_DEFAULT_LIVE);
@@ -242,7 +242,7 @@ namespace EQCViewer
             _eventSetting.enableHRUnder = _iniFile.getValueInt(SECTION_EVENT, KEY_EVENT_HR_UNDER, 1) == 1;
             _eventSetting.enableRROver = _iniFile.getValueInt(SECTION_EVENT, KEY_EVENT_RR_OVER, 1) == 1;
             _eventSetting.enableRRUnder = _iniFile.getValueInt(SECTION_EVENT, KEY_EVENT_RR_UNDER, 1) == 1;
-            _eventSetting.enableSystemEror = _iniFile.getValueInt(SECTION_EVENT, KEY_EVENT_SYSTEM_ERROR, 1) == 1;
+            _eventSetting.enableSystemError = _iniFile.getValueInt(SECTION_EVENT, KEY_EVENT_SYSTEM_ERROR, 1) == 1;
             _eventSetting.enableMotion = _iniFile.getValueInt(SECTION_EVENT, KEY_EVENT_MOTION, 1) == 1;
             _notificationTable = new Hashtable();
             // The keys must match the EventData.type strings from the API. Event types not in this
@@ -252,7 +252,7 @@ namespace EQCViewer
             _notificationTable["sleep_hr_under"] = _eventSetting.enableHRUnder;
             _notificationTable["sleep_rr_over"] = _eventSetting.enableRROver;
             _notificationTable["sleep_rr_under"] = _eventSetting.enableRRUnder;
-            _notificationTable["sleep_system_error"] = _eventSetting.enableSystemEror;
+            _notificationTable["sleep_system_error"] = _eventSetting.enableSystemError;
             _notificationTable["motion"] = _eventSetting.enableMotion;
 
             // レイアウト
@@ -315,7 +315,7 @@ namespace EQCViewer
                 return;
             }
 
-            restoreWindoPos();
+            restoreWindowPos();
 
             // 自身をアクティブにし、前面に表示させる
             MainWindow.Activate();
@@ -380,7 +380,7 @@ namespace EQCViewer
                 SaveWindowPos();
                 // Timers are stopped only for the main instance. A duplicate closes before they
                 // matter.
-                timerRefshreToken.Stop();
+                timerRefreshToken.Stop();
                 timerStopLive.Stop();
             }
         }
@@ -400,7 +400,7 @@ namespace EQCViewer
             _iniFile.setValue(SECTION_WINDOW_POSITION, KEY_STATE, ((int)this.MainWindow.WindowState).ToString());
         }
 
-        private void restoreWindoPos()
+        private void restoreWindowPos()
         {
             int left = _iniFile.getValueInt(SECTION_WINDOW_POSITION, KEY_LEFT, -1);
             int top = _iniFile.getValueInt(SECTION_WINDOW_POSITION, KEY_TOP, -1);
@@ -757,7 +757,7 @@ namespace EQCViewer
 
         private bool changeCamera(String roomName, String userName, String userEmail, String userPassword, String serial)
         {
-            // Init worker thraed...
+            // Init worker thread...
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += workerProcess;
             worker.RunWorkerCompleted += workerCompleted;
@@ -1082,7 +1082,7 @@ namespace EQCViewer
 
             // The refresh only happens once more than 30 minutes (1800000 ms) have passed since
             // the token's refreshDate, and only when a refresh token exists.
-            if (!String.IsNullOrEmpty(_token.refreshToken) && sp.TotalMilliseconds > TIME_INTERVAL_MS_REFSHRE_TOKEN)
+            if (!String.IsNullOrEmpty(_token.refreshToken) && sp.TotalMilliseconds > TIME_INTERVAL_MS_REFRESH_TOKEN)
             {
                 // If the worker is busy, this refresh is skipped. The one-minute timer tries again
                 // on the next tick because refreshDate has not moved.
@@ -1483,7 +1483,7 @@ namespace EQCViewer
             if (playIndex == 0)
             {
                 // アップデートカウンタの設定
-                _vodTotalDuration = getVodTotaDuration();
+                _vodTotalDuration = getVodTotalDuration();
                 slider_play.Maximum = _vodTotalDuration;
             }
 
@@ -1524,7 +1524,7 @@ namespace EQCViewer
             return duration;
         }
 
-        private long getVodTotaDuration()
+        private long getVodTotalDuration()
         {
             return getVodDuration(_vodFileList.filelist.Count);
         }
@@ -2788,7 +2788,7 @@ namespace EQCViewer
                 _notificationTable["sleep_hr_under"] = window.eventSetting.enableHRUnder;
                 _notificationTable["sleep_rr_over"] = window.eventSetting.enableRROver;
                 _notificationTable["sleep_rr_under"] = window.eventSetting.enableRRUnder;
-                _notificationTable["sleep_system_error"] = window.eventSetting.enableSystemEror;
+                _notificationTable["sleep_system_error"] = window.eventSetting.enableSystemError;
                 _notificationTable["motion"] = window.eventSetting.enableMotion;
 
                 _iniFile.setValue(SECTION_EVENT, KEY_EVENT_OUT_OF_BED, window.eventSetting.enableOutofBed);
@@ -2796,7 +2796,7 @@ namespace EQCViewer
                 _iniFile.setValue(SECTION_EVENT, KEY_EVENT_HR_UNDER, window.eventSetting.enableHRUnder);
                 _iniFile.setValue(SECTION_EVENT, KEY_EVENT_RR_OVER, window.eventSetting.enableRROver);
                 _iniFile.setValue(SECTION_EVENT, KEY_EVENT_RR_UNDER, window.eventSetting.enableRRUnder);
-                _iniFile.setValue(SECTION_EVENT, KEY_EVENT_SYSTEM_ERROR, window.eventSetting.enableSystemEror);
+                _iniFile.setValue(SECTION_EVENT, KEY_EVENT_SYSTEM_ERROR, window.eventSetting.enableSystemError);
                 _iniFile.setValue(SECTION_EVENT, KEY_EVENT_MOTION, window.eventSetting.enableMotion);
 
                 refreshEventDateList();

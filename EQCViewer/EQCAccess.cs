@@ -38,11 +38,11 @@ namespace EQCViewer
         private readonly String HTTP_POST = "POST";
         private readonly String HTTP_GET = "GET";
         /// <summary>
-        /// Parallel to OSD_POSITON_JSON: the same index gives the on-screen label and its wire
+        /// Parallel to OSD_POSITION_JSON: the same index gives the on-screen label and its wire
         /// value.
         /// </summary>
-        private readonly String[] OSD_POSITON_DISPLAY = { "左上", "右上", "左下", "右下" };
-        private readonly String[] OSD_POSITON_JSON = { "top_left", "top_right", "bottom_left", "bottom_right" };
+        private readonly String[] OSD_POSITION_DISPLAY = { "左上", "右上", "左下", "右下" };
+        private readonly String[] OSD_POSITION_JSON = { "top_left", "top_right", "bottom_left", "bottom_right" };
         /// <summary>
         /// Maps the contract's plan name to a Plan. Names not listed here leave DeviceInfo.plan
         /// null.
@@ -441,7 +441,7 @@ namespace EQCViewer
         /// old contents. Entries with duration 0 or less are dropped and the rest are sorted oldest
         /// first.
         /// </summary>
-        public bool api_flieList(String accessToken, String deviceId, DateTime since, DateTime until, ref List<VodFileData> vodFileList)
+        public bool api_fileList(String accessToken, String deviceId, DateTime since, DateTime until, ref List<VodFileData> vodFileList)
         {
             long timestampSince = ((long)(since.ToUniversalTime().Subtract(_dtUnixEpoch).TotalSeconds)) * 1000;
             long timestampUntil = ((long)(until.ToUniversalTime().Subtract(_dtUnixEpoch).TotalSeconds)) * 1000;

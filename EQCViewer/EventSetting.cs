@@ -14,7 +14,7 @@ namespace EQCViewer
             this.enableHRUnder = true;
             this.enableRROver = true;
             this.enableRRUnder = true;
-            this.enableSystemEror = true;
+            this.enableSystemError = true;
             this.enableMotion = true;
         }
 
@@ -23,7 +23,7 @@ namespace EQCViewer
         public Boolean enableHRUnder { set; get; }
         public Boolean enableRROver { set; get; }
         public Boolean enableRRUnder { set; get; }
-        public Boolean enableSystemEror { set; get; }
+        public Boolean enableSystemError { set; get; }
         public Boolean enableMotion { set; get; }
     }
 }

@@ -26,7 +26,7 @@ namespace EQCViewer
             checkBox_HRUnder.IsChecked = eventSetting.enableHRUnder;
             checkBox_RROver.IsChecked = eventSetting.enableRROver;
             checkBox_RRUnder.IsChecked = eventSetting.enableRRUnder;
-            checkBox_SystemError.IsChecked = eventSetting.enableSystemEror;
+            checkBox_SystemError.IsChecked = eventSetting.enableSystemError;
             checkBox_Motion.IsChecked = eventSetting.enableMotion;
         }
 
@@ -41,7 +41,7 @@ namespace EQCViewer
             eventSetting.enableHRUnder = checkBox_HRUnder.IsChecked == true;
             eventSetting.enableRROver = checkBox_RROver.IsChecked == true;
             eventSetting.enableRRUnder = checkBox_RRUnder.IsChecked == true;
-            eventSetting.enableSystemEror = checkBox_SystemError.IsChecked == true;
+            eventSetting.enableSystemError = checkBox_SystemError.IsChecked == true;
             eventSetting.enableMotion = checkBox_Motion.IsChecked == true;
 
             // ダイアログ終了

@@ -180,7 +180,7 @@ namespace Viewers.Tests
         {
             Token token = signIn();
             List<VodFileData> files = new List<VodFileData>();
-            Assert.True(_access.api_flieList(token.accessToken, DEVICE_ID, DateTime.Now.AddHours(-2), DateTime.Now, ref files));
+            Assert.True(_access.api_fileList(token.accessToken, DEVICE_ID, DateTime.Now.AddHours(-2), DateTime.Now, ref files));
             Assert.Equal(new[] { "a.mp4", "b.mp4" }, files.Select(f => f.filename.Substring(10)));
             Assert.All(files, f => Assert.Equal(60000, f.duration));
         }
