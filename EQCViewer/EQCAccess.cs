@@ -213,12 +213,12 @@ namespace EQCViewer
             JObject notify = new JObject();
             notify["deviceid"] = deviceId;
             JArray events = new JArray();
-            JObject sleep_out_of_bed = new JObject();
-            sleep_out_of_bed["type"] = notification.type;
+            JObject eventItem = new JObject();
+            eventItem["type"] = notification.type;
             // Whole seconds are taken before multiplying by 1000, so milliseconds are dropped. For
             // example, 5.75 s after the epoch is sent as 5000.
-            sleep_out_of_bed["timestamp"] = ((long)(notification.datetime.ToUniversalTime().Subtract(_dtUnixEpoch).TotalSeconds)) * 1000;
-            events.Add(sleep_out_of_bed);
+            eventItem["timestamp"] = ((long)(notification.datetime.ToUniversalTime().Subtract(_dtUnixEpoch).TotalSeconds)) * 1000;
+            events.Add(eventItem);
             notify["events"] = events;
             notify["thumbnail"] = "";
             int statusCode = 0;
@@ -321,11 +321,11 @@ namespace EQCViewer
             setting.privacy_mask_color = System.Windows.Media.Color.FromArgb(255, 0, 0, 0);
             if (settingResult.ContainsKey("privacy_mask_color"))
             {
-                JObject white = (JObject)settingResult["privacy_mask_color"];
+                JObject maskColor = (JObject)settingResult["privacy_mask_color"];
                 // When r is present, g and b are read too and must also exist.
-                if (white.ContainsKey("r"))
+                if (maskColor.ContainsKey("r"))
                 {
-                    setting.privacy_mask_color = System.Windows.Media.Color.FromArgb(255, (byte)white["r"], (byte)white["g"], (byte)white["b"]);
+                    setting.privacy_mask_color = System.Windows.Media.Color.FromArgb(255, (byte)maskColor["r"], (byte)maskColor["g"], (byte)maskColor["b"]);
                 }
             }
 
@@ -355,13 +355,13 @@ namespace EQCViewer
         {
             if (String.IsNullOrEmpty(deviceId))
                 return false;
-            JObject set1 = new JObject();
+            JObject settingRequest = new JObject();
             if (setting.osd_timestamp_display_set)
             {
                 JObject osd_timestamp = new JObject();
                 osd_timestamp["display"] = setting.osd_timestamp_display;
                 osd_timestamp["position"] = setting.osd_timestamp_position;
-                set1.Add("osd_timestamp", osd_timestamp);
+                settingRequest.Add("osd_timestamp", osd_timestamp);
             }
             if (setting.privacy_mask_color_set)
             {
@@ -369,7 +369,7 @@ namespace EQCViewer
                 privacyMaskColor["r"] = setting.privacy_mask_color.R;
                 privacyMaskColor["g"] = setting.privacy_mask_color.G;
                 privacyMaskColor["b"] = setting.privacy_mask_color.B;
-                set1.Add("privacy_mask_color", privacyMaskColor);
+                settingRequest.Add("privacy_mask_color", privacyMaskColor);
             }
 
             // An empty privacy_mask with the flag set is sent as an empty array.
@@ -385,12 +385,12 @@ namespace EQCViewer
                     newRect["height"] = rect.Height;
                     privacyMaskPosition.Add(newRect);
                 }
-                set1.Add("privacy_mask", privacyMaskPosition);
+                settingRequest.Add("privacy_mask", privacyMaskPosition);
             }
             String query = "?deviceid=" + deviceId;
             int statusCode = 0;
             JObject setResult = null;
-            return execEQCApiMethod("device/setting/set", this.HTTP_POST, accessToken, query, set1, out setResult, out statusCode);
+            return execEQCApiMethod("device/setting/set", this.HTTP_POST, accessToken, query, settingRequest, out setResult, out statusCode);
         }
 
         /// <summary>
