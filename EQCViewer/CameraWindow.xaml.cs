@@ -283,7 +283,7 @@ namespace EQCViewer
             _worker.RunWorkerCompleted += workerCompleted;
 
             // イベントハンドラ設定
-            ((WPFMediaKit.DirectShow.MediaPlayers.MediaSeekingPlayer)videoPlayer.MediaUriPlayer).MediaPositionChanged += OnMediaPositionChanged;
+            videoPlayer.MediaUriPlayer.MediaPositionChanged += OnMediaPositionChanged;
         }
 
         private void Window_Initialized(object sender, EventArgs e)
@@ -951,7 +951,7 @@ namespace EQCViewer
                     break;
 
                 case ResultCode.RESULT_ERROR_DEVICEINFO:
-                    message = util.getStringFromResource("string_error_get_camera_info"); ;
+                    message = util.getStringFromResource("string_error_get_camera_info");
                     success = false;
                     break;
 
@@ -2852,14 +2852,13 @@ namespace EQCViewer
             }
 
             // 開始時間は1分前
-            DateTime since = _selEventData.datetime;
-            // Despite its name, `until` holds the download start, one minute before the event.
+            DateTime eventTime = _selEventData.datetime;
             // With DOWNLOAD_DURATION at 180000 ms, the clip covers 1 minute before to 2 minutes
             // after the event.
-            DateTime until = since.AddMinutes(-1);
+            DateTime since = eventTime.AddMinutes(-1);
             
             // ダウンロード開始
-            startDownload(_token.accessToken, _deviceInfo.deviceId, until, (long)DOWNLOAD_DURATION);
+            startDownload(_token.accessToken, _deviceInfo.deviceId, since, DOWNLOAD_DURATION);
         }
 
         // 音量
