@@ -124,8 +124,8 @@ namespace EQCViewer
         private EventData _selEventData;
         private long _vodTotalDuration;
         private int _vodPlayIndex;
-        private double _volume = 0.5;
-        private double _prevVolume = 0.5;
+        private double _volume = DEFAULT_VOLUME;
+        private double _prevVolume = DEFAULT_VOLUME;
         private bool _sliderPlayDrag;
         private bool _sliderMediaChange;
         private bool _isNormalWindowSize = true;
@@ -276,7 +276,7 @@ namespace EQCViewer
             _isNormalWindowSize = true;
 
             // 音量
-            _volume = 0.5;
+            _volume = DEFAULT_VOLUME;
 
             _worker = new BackgroundWorker();
             _worker.DoWork += workerProcess;
@@ -1942,13 +1942,13 @@ namespace EQCViewer
         {
             // The icon shows muted at 0, low below 0.5, and high from 0.5 up to the slider maximum
             // of 1.
-            if (_volume == 0)
+            if (_volume == MUTE_VOLUME)
             {
                 button_volume_off.Visibility = System.Windows.Visibility.Visible;
                 button_volume_down.Visibility = System.Windows.Visibility.Collapsed;
                 button_volume_up.Visibility = System.Windows.Visibility.Collapsed;
             }
-            else if (_volume > 0 && _volume < 0.5)
+            else if (_volume > MUTE_VOLUME && _volume < 0.5)
             {
                 button_volume_off.Visibility = System.Windows.Visibility.Collapsed;
                 button_volume_down.Visibility = System.Windows.Visibility.Visible;
@@ -2865,13 +2865,13 @@ namespace EQCViewer
         private void buttonVolume_Click(object sender, RoutedEventArgs e)
         {
             double value = 0;
-            if (_volume == 0)
+            if (_volume == MUTE_VOLUME)
             {
                 value = _prevVolume;
             }
             else
             {
-                value = 0;
+                value = MUTE_VOLUME;
             }
 
             slider_volume.Value = value;
@@ -2887,7 +2887,7 @@ namespace EQCViewer
 
             // The volume before muting is remembered so that the volume button can restore it. It
             // starts at 0.5.
-            if (_volume == 0 && e.OldValue != 0)
+            if (_volume == MUTE_VOLUME && e.OldValue != MUTE_VOLUME)
             {
                 _prevVolume = e.OldValue;
             }
