@@ -498,9 +498,7 @@ namespace AiSleepView
 
                             timesleep = SLEEP_STATUS_COLOR_CODE[typeN];
 
-                            SolidColorBrush brushColor2 = new SolidColorBrush();
-                            BrushConverter convLine = new BrushConverter();
-                            brushColor2 = (SolidColorBrush)convLine.ConvertFrom(timesleep);
+                            SolidColorBrush brushColor2 = (SolidColorBrush)new BrushConverter().ConvertFrom(timesleep);
                             line.Stroke = brushColor2;
                             line.X1 = i;
                             line.Y1 = 1;
@@ -888,7 +886,7 @@ namespace AiSleepView
             string strResult = string.Empty;
 
             // HttpWebRequestの作成
-            System.Net.WebRequest req = (System.Net.WebRequest)WebRequest.Create(url);
+            System.Net.WebRequest req = WebRequest.Create(url);
             // タイムアウトを1秒に設定
             req.Timeout = 1000;
 
@@ -1002,7 +1000,7 @@ namespace AiSleepView
             int[] MaxRR = new int[CAT_WAVE_DATA];
             // With 1440 samples end is 24, so timeIndex stops at 23. For the last hour, Array.Copy
             // needs int_RR to be at least as long as int_HR.
-            int end = (int)int_HR.Count() / CAT_WAVE_DATA;
+            int end = int_HR.Count() / CAT_WAVE_DATA;
             if (timeIndex < end - 1)
                 timeIndex++;
             int hh = 12 + timeIndex;

@@ -388,8 +388,7 @@ namespace AiSleepView
                                 cpIndex += stride;
 
                                 string colorCode = SLEEP_STATUS_COLOR_CODE[sleepTypeIndex];
-                                SolidColorBrush scBrush = new SolidColorBrush();
-                                scBrush = (SolidColorBrush)new BrushConverter().ConvertFrom(colorCode);
+                                SolidColorBrush scBrush = (SolidColorBrush)new BrushConverter().ConvertFrom(colorCode);
                                 line.Stroke = scBrush;
 
                                 line.X1 = j;
@@ -649,7 +648,7 @@ namespace AiSleepView
 
                     _box_list = input.data;
 
-                    for (int i = _box_list.Length, listId = 0; listId < i; listId++)
+                    for (int listId = 0; listId < _box_list.Length; listId++)
                     {
                         WrapPanel wp = new WrapPanel();
                         wp.Margin = new Thickness(5, 5, 0, 0);

@@ -457,7 +457,7 @@ namespace AiSleepView
                            
                             //DATA はテキストが","区切りで入っているので分割して配列へ格納
                             String[] arrtype = jsonReport.data[0].DATA.Split(',');
-                            int xSize = (int)((double)arrtype.Length / _canvas.Width);
+                            int xSize = (int)(arrtype.Length / _canvas.Width);
                             if (xSize == 0)
                             {
                                 xSize = 1;
@@ -468,14 +468,13 @@ namespace AiSleepView
                             {
 
                                 Line _line = new Line();
-                                _line.Stroke = new SolidColorBrush(Color.FromArgb((byte)255, (byte)0, (byte)176, (byte)240));
+                                _line.Stroke = new SolidColorBrush(Color.FromArgb(255, 0, 176, 240));
                                 String[] arr = new String[xSize];
                                 Array.Copy(arrtype, length, arr, 0, xSize);
                                 int status = getSleepType(arr);
                                 length = length + xSize;
                                 String color = SLEEP_STATUS_COLOR_CODE[status];
-                                SolidColorBrush _solidColorBrush2 = new SolidColorBrush();
-                                _solidColorBrush2 = (SolidColorBrush)new BrushConverter().ConvertFrom(color);
+                                SolidColorBrush _solidColorBrush2 = (SolidColorBrush)new BrushConverter().ConvertFrom(color);
                                 _line.Stroke = _solidColorBrush2;
                                 _line.X1 = xCanvas;
                                 _line.Y1 = 1;
