@@ -651,7 +651,7 @@ namespace AiSleepView
                     for (int listId = 0; listId < _box_list.Length; listId++)
                     {
                         WrapPanel wp = new WrapPanel();
-                        wp.Margin = new Thickness(5, 5, 0, 0);
+                        wp.Margin = new Thickness(BOX_MARGIN_LEFT, BOX_MARGIN_TOP, 0, 0);
 
                         BoxData boxData = _box_list[listId];
 
