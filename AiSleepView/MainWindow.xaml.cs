@@ -42,7 +42,7 @@ namespace AiSleepView
         }
 
         private System.Windows.Threading.DispatcherTimer dispatcherTimer;
-        private System.Windows.Threading.DispatcherTimer dispatcherTimer2;
+        private System.Windows.Threading.DispatcherTimer clockTimer;
 
         private const int BOX_WIDTH = 130;
         private const int BOX_HEIGHT = 150;
@@ -175,11 +175,11 @@ namespace AiSleepView
                 // タイマースタート
                 dispatcherTimer.Start();
             }
-            dispatcherTimer2 = new System.Windows.Threading.DispatcherTimer(DispatcherPriority.Normal);
-            dispatcherTimer2.Interval = new TimeSpan(0, 0, 0, 1, 0);
-            dispatcherTimer2.Tick += new EventHandler(dispatcherTimer_Tick2);
+            clockTimer = new System.Windows.Threading.DispatcherTimer(DispatcherPriority.Normal);
+            clockTimer.Interval = new TimeSpan(0, 0, 0, 1, 0);
+            clockTimer.Tick += new EventHandler(clockTimer_Tick);
             // タイマースタート
-            dispatcherTimer2.Start();
+            clockTimer.Start();
             this.Title = _home_name;
         }
 
@@ -190,7 +190,7 @@ namespace AiSleepView
         }
 
         //タイマー1秒処理
-        private void dispatcherTimer_Tick2(object sender, EventArgs e)
+        private void clockTimer_Tick(object sender, EventArgs e)
         {
             DateTime dtt = DateTime.Now;
             string dtstr = dtt.ToString("MM月dd日(ddd) HH時mm分");
@@ -444,44 +444,44 @@ namespace AiSleepView
         private int getSleepType(string[] arrtype)
         {
             int[] count = new int[7];
-            bool exex = false;
+            bool measured = false;
 
             for (int i = 0; i < arrtype.Length; i++)
             {
                 if (arrtype[i].Equals("1"))
                 {
                     count[0]++;
-                    exex = true;
+                    measured = true;
                 }
                 else
                 if (arrtype[i].Equals("2"))
                 {
                     count[1]++;
-                    exex = true;
+                    measured = true;
                 }
                 else
                 if (arrtype[i].Equals("3"))
                 {
                     count[2]++;
-                    exex = true;
+                    measured = true;
                 }
                 else
                 if (arrtype[i].Equals("4"))
                 {
                     count[3]++;
-                    exex = true;
+                    measured = true;
                 }
                 else
                 if (arrtype[i].Equals("5"))
                 {
                     count[4]++;
-                    exex = true;
+                    measured = true;
                 }
                 else
                 if (arrtype[i].Equals("6"))
                 {
                     count[5]++;
-                    exex = true;
+                    measured = true;
                 }
                 else
                 if (arrtype[i].Equals("7"))
@@ -489,7 +489,7 @@ namespace AiSleepView
                     count[6]++;
                 }
             }
-            if (exex)
+            if (measured)
             {
                 count[6] = 0;
             }
@@ -968,7 +968,7 @@ namespace AiSleepView
             printWindow.ShowDialog();
         }
 
-        private void DetailstPrint_Button_Click(object sender, RoutedEventArgs e)
+        private void DetailsPrint_Button_Click(object sender, RoutedEventArgs e)
         {
 
             //印刷対象のチェック
@@ -1032,7 +1032,7 @@ namespace AiSleepView
             Application.Current.Properties["DETAILS"] = details;
 
             PrintWindow printWindow = new PrintWindow();
-            printWindow.ButtonName = "DetailstPrint";
+            printWindow.ButtonName = "DetailsPrint";
             printWindow.ShowDialog();
         }
 

@@ -55,34 +55,34 @@ namespace AiSleepView
             //帳票印刷なら
             if (_buttonName.Equals("ReportPrint"))
             {
-                PrintReportPage cls1 = new PrintReportPage();
+                PrintReportPage reportPage = new PrintReportPage();
 
                 //リストを画面にセットして表示可能にする。
-                this.mainFrame.NavigationService.Navigate(cls1);
+                this.mainFrame.NavigationService.Navigate(reportPage);
 
                 //Page番号を取得して横向きか縦向きかを設定
                 orientation = 1;
-                printMainGrid = cls1.PrintMainGrid;
-                printTargetGrid = cls1.PrintTargetGrid;
+                printMainGrid = reportPage.PrintMainGrid;
+                printTargetGrid = reportPage.PrintTargetGrid;
 
             }
             //ヘルプなら
             else if (_buttonName.Equals("HelpPrint"))
             {
 
-                PrintHelpPage cls2 = new PrintHelpPage();
+                PrintHelpPage helpPage = new PrintHelpPage();
                 
-                this.mainFrame.NavigationService.Navigate(cls2);
+                this.mainFrame.NavigationService.Navigate(helpPage);
                 orientation = 0;
 
                 printMainGrid = new Grid[HELP_PAGE_COUNT];
-                printMainGrid[0] = cls2.gd_main1;
+                printMainGrid[0] = helpPage.gd_main1;
 
                 printTargetGrid = new Grid[HELP_PAGE_COUNT];
-                printTargetGrid[0] = cls2.gd_target1;
+                printTargetGrid[0] = helpPage.gd_target1;
 
             }
-            else if (_buttonName.Equals("DetailstPrint"))
+            else if (_buttonName.Equals("DetailsPrint"))
             {
                 printDetailsPage = new DetailsPage();
                 this.mainFrame.NavigationService.Navigate(printDetailsPage);
