@@ -469,8 +469,6 @@ namespace AiSleepView
                         }
 
                         // 睡眠時間
-                        Report rp = json.data[0];
-
                         report = json.data[0];
 
                         // DATA is a list of comma-separated stage codes from "1" to "7".
@@ -482,7 +480,7 @@ namespace AiSleepView
                         if (gph_cnt == 0) gph_cnt = 1;
                         // キャンパスに色分け表示
                         int index = 0;
-                        String timesleep;
+                        String colorCode;
 
                         for (int i = 0; i < (int)cvSleepGph.Width && index + gph_cnt <= arrtype.Length; i++)
                         {
@@ -496,9 +494,9 @@ namespace AiSleepView
                             int typeN = getSleepType(stepdata);
                             index += gph_cnt;
 
-                            timesleep = SLEEP_STATUS_COLOR_CODE[typeN];
+                            colorCode = SLEEP_STATUS_COLOR_CODE[typeN];
 
-                            SolidColorBrush brushColor2 = (SolidColorBrush)new BrushConverter().ConvertFrom(timesleep);
+                            SolidColorBrush brushColor2 = (SolidColorBrush)new BrushConverter().ConvertFrom(colorCode);
                             line.Stroke = brushColor2;
                             line.X1 = i;
                             line.Y1 = 1;
@@ -514,12 +512,12 @@ namespace AiSleepView
                         }
 
                         // 睡眠心拍と呼吸数
-                        if (rp.HR != "" && rp.HR != null)
+                        if (report.HR != "" && report.HR != null)
                         {
                             // Every token must be an integer; an empty token such as one from a
                             // trailing comma makes int.Parse throw. The array takes whatever
                             // length the server sends, and that length sets the hour paging limit.
-                            string[] strHR = rp.HR.Split(',');
+                            string[] strHR = report.HR.Split(',');
                             int_HR = strHR.Select(s => int.Parse(s)).ToArray();
                         }
                         else
@@ -529,9 +527,9 @@ namespace AiSleepView
                             int_HR = new int[1440];
                         }
 
-                        if (rp.RR != "" && rp.RR != null)
+                        if (report.RR != "" && report.RR != null)
                         {
-                            string[] strRR = rp.RR.Split(',');
+                            string[] strRR = report.RR.Split(',');
                             int_RR = strRR.Select(s => int.Parse(s)).ToArray();
                         }
                         else
@@ -600,12 +598,12 @@ namespace AiSleepView
                         string[] str_time = { "12:00", "15:00", "18:00", "21:00", "00:00", "03:00", "06:00", "09:00", "12:00" };
                         graphHR.drawBarGraph(int_HR1, int_RR1, int_Xpt, str_time);
                         //  行動パターングラフ描画準備
-                        int[] MaxHR = new int[CAT_WAVE_DATA];
-                        int[] MaxRR = new int[CAT_WAVE_DATA];
+                        int[] hourHR = new int[CAT_WAVE_DATA];
+                        int[] hourRR = new int[CAT_WAVE_DATA];
                         timeIndex = 0;
                         tb_hh_rr_time.Text = "12:00 ～ 13:00";
-                        Array.Copy(int_HR, timeIndex, MaxHR, 0, CAT_WAVE_DATA);
-                        Array.Copy(int_RR, timeIndex, MaxRR, 0, CAT_WAVE_DATA);
+                        Array.Copy(int_HR, timeIndex, hourHR, 0, CAT_WAVE_DATA);
+                        Array.Copy(int_RR, timeIndex, hourRR, 0, CAT_WAVE_DATA);
 
                         // Bridges short dropouts in the hour of heart-rate data. A zero is
                         // replaced by the value before it when a non-zero value follows within the
@@ -616,13 +614,13 @@ namespace AiSleepView
                         // filled.
                         for (int i = 0; i < CAT_WAVE_DATA; i++)
                         {
-                            if (MaxHR[i] == 0 && i + 1 < CAT_WAVE_DATA)
+                            if (hourHR[i] == 0 && i + 1 < CAT_WAVE_DATA)
                             {
-                                if (MaxHR[i + 1] != 0)
+                                if (hourHR[i + 1] != 0)
                                 {
                                     if (i > 0)
                                     {
-                                        MaxHR[i] = MaxHR[i - 1];
+                                        hourHR[i] = hourHR[i - 1];
                                     }
                                 }
                                 else
@@ -630,7 +628,7 @@ namespace AiSleepView
                                     int cntZ = 0;
                                     for (int j = i + 1; j < CAT_WAVE_DATA; j++)
                                     {
-                                        if (MaxHR[j] == 0)
+                                        if (hourHR[j] == 0)
                                         {
                                             cntZ++;
                                         }
@@ -638,7 +636,7 @@ namespace AiSleepView
                                         {
                                             if (i > 0)
                                             {
-                                                MaxHR[i] = MaxHR[i - 1];
+                                                hourHR[i] = hourHR[i - 1];
                                             }
                                             break;
                                         }
@@ -655,13 +653,13 @@ namespace AiSleepView
                         // rate, so the two series can differ in which minutes get filled.
                         for (int i = 0; i < CAT_WAVE_DATA; i++)
                         {
-                            if (MaxRR[i] == 0 && i + 1 < CAT_WAVE_DATA)
+                            if (hourRR[i] == 0 && i + 1 < CAT_WAVE_DATA)
                             {
-                                if (MaxRR[i + 1] != 0)
+                                if (hourRR[i + 1] != 0)
                                 {
                                     if (i > 0)
                                     {
-                                        MaxRR[i] = MaxRR[i - 1];
+                                        hourRR[i] = hourRR[i - 1];
                                     }
                                 }
                                 else
@@ -669,7 +667,7 @@ namespace AiSleepView
                                     int cntZ = 0;
                                     for (int j = i + 1; j < CAT_WAVE_DATA; j++)
                                     {
-                                        if (MaxRR[j] == 0)
+                                        if (hourRR[j] == 0)
                                         {
                                             cntZ++;
                                         }
@@ -677,7 +675,7 @@ namespace AiSleepView
                                         {
                                             if (i > 0)
                                             {
-                                                MaxRR[i] = MaxRR[i - 1];
+                                                hourRR[i] = hourRR[i - 1];
                                             }
                                             break;
                                         }
@@ -696,12 +694,12 @@ namespace AiSleepView
                         graphHR2.Xstart = 4;
                         int[] int_Xpt2 = { 0, 19, 39, 59, 79, 99, 119 };
                         string[] str_time2 = { "12:00", "12:10", "12:20", "12:30", "12:40", "12:50", "13:00" };
-                        graphHR2.drawBarGraph(MaxHR, MaxRR, int_Xpt2, str_time2);
+                        graphHR2.drawBarGraph(hourHR, hourRR, int_Xpt2, str_time2);
 
                         // 睡眠時間と離床回数取得
-                        int SleepTime1 = 0;
-                        int SleepTime2 = 0;
-                        getSleepTime(arrtype, out SleepTime1, out SleepTime2);
+                        int sleepTotalTime = 0;
+                        int outofBedCount = 0;
+                        getSleepTime(arrtype, out sleepTotalTime, out outofBedCount);
 
                         int iHH = 0;
                         int iMM = 0;
@@ -709,7 +707,7 @@ namespace AiSleepView
                         // locally. CAT_WAVE_DATA (60) serves here as minutes per hour. Example:
                         // 485 gives iHH 8 and iMM 5, shown as "08:05". Above 99 hours the D2
                         // format prints more digits.
-                        int iSleepTime = int.Parse(json.data[0].SLEEP_TIME) + SleepTime1;
+                        int iSleepTime = int.Parse(json.data[0].SLEEP_TIME) + sleepTotalTime;
                         if (iSleepTime >= CAT_WAVE_DATA)
                         {
                             iHH = iSleepTime / CAT_WAVE_DATA;
@@ -723,7 +721,7 @@ namespace AiSleepView
                         // The out-of-bed count is likewise the server value plus the episodes
                         // counted locally. int.Parse throws if OUT_BED or SLEEP_TIME is null or
                         // not numeric.
-                        int iOB = int.Parse(json.data[0].OUT_BED) + SleepTime2;
+                        int iOB = int.Parse(json.data[0].OUT_BED) + outofBedCount;
 
                         // Shown as hh:mm followed by the out-of-bed count in brackets.
                         sleepLabel.Content = string.Format("{0:D2}", iHH) + ":" + string.Format("{0:D2}", iMM) + "(" + iOB.ToString() + ")";
@@ -752,43 +750,43 @@ namespace AiSleepView
         private int getSleepType(string[] arrtype)
         {
             int[] timesleepType = new int[7];
-            bool flg = false;
+            bool measured = false;
             for (int i = 0; i < arrtype.Length; i++)
             {
                 if (arrtype[i].Equals("1"))
                 {
                     timesleepType[0]++;
-                    flg = true;
+                    measured = true;
                     continue;
                 }
                 if (arrtype[i].Equals("2"))
                 {
                     timesleepType[1]++;
-                    flg = true;
+                    measured = true;
                     continue;
                 }
                 if (arrtype[i].Equals("3"))
                 {
                     timesleepType[2]++;
-                    flg = true;
+                    measured = true;
                     continue;
                 }
                 if (arrtype[i].Equals("4"))
                 {
                     timesleepType[3]++;
-                    flg = true;
+                    measured = true;
                     continue;
                 }
                 if (arrtype[i].Equals("5"))
                 {
                     timesleepType[4]++;
-                    flg = true;
+                    measured = true;
                     continue;
                 }
                 if (arrtype[i].Equals("6"))
                 {
                     timesleepType[5]++;
-                    flg = true;
+                    measured = true;
                     continue;
                 }
                 if (arrtype[i].Equals("7"))
@@ -797,7 +795,7 @@ namespace AiSleepView
                     continue;
                 }
             }
-            if (flg)
+            if (measured)
             {
                 timesleepType[6] = 0;
             }
@@ -813,7 +811,7 @@ namespace AiSleepView
             // or "7" ends the run. Unrecognised codes leave the flag unchanged. The flag carries
             // over between the two slices, so a run ending at 419 and one starting at 1140 count
             // once.
-            bool zero_Flg = false;
+            bool isOutofBed = false;
             for (int j = 0; j < 420 && j < arrSleepData.Length; j++)
             {
                 switch (arrSleepData[j])
@@ -824,22 +822,22 @@ namespace AiSleepView
                     case "4":
                         //睡眠
                         cntY++;
-                        zero_Flg = false;
+                        isOutofBed = false;
                         break;
                     case "5":
                         //覚醒
-                        zero_Flg = false;
+                        isOutofBed = false;
                         break;
                     case "6":
                         //離床
-                        if (!zero_Flg)
+                        if (!isOutofBed)
                         {
-                            zero_Flg = true;
+                            isOutofBed = true;
                             cntR++;
                         }
                         break;
                     case "7":
-                        zero_Flg = false;
+                        isOutofBed = false;
                         break;
                 }
             }
@@ -853,22 +851,22 @@ namespace AiSleepView
                     case "4":
                         //睡眠
                         cntY++;
-                        zero_Flg = false;
+                        isOutofBed = false;
                         break;
                     case "5":
                         //覚醒
-                        zero_Flg = false;
+                        isOutofBed = false;
                         break;
                     case "6":
                         //離床
-                        if (!zero_Flg)
+                        if (!isOutofBed)
                         {
-                            zero_Flg = true;
+                            isOutofBed = true;
                             cntR++;
                         }
                         break;
                     case "7":
-                        zero_Flg = false;
+                        isOutofBed = false;
                         break;
                 }
             }
@@ -919,8 +917,8 @@ namespace AiSleepView
         }
         private void bt_Prev_Click(object sender, RoutedEventArgs e)
         {
-            int[] MaxHR = new int[CAT_WAVE_DATA];
-            int[] MaxRR = new int[CAT_WAVE_DATA];
+            int[] hourHR = new int[CAT_WAVE_DATA];
+            int[] hourRR = new int[CAT_WAVE_DATA];
             // Stepping back stops at the first hour. Hours wrap past midnight, so timeIndex 11
             // shows "23:00 ～ 0:00". Labels built here have no leading zero.
             if (timeIndex > 0)
@@ -935,8 +933,8 @@ namespace AiSleepView
             tb_hh_rr_time.Text = hh + ":00 ～ " + hh2 + ":00";
             // The window is taken from the raw per-minute values; the constructor's gap bridging
             // is not applied when paging.
-            Array.Copy(int_HR, timeIndex * CAT_WAVE_DATA, MaxHR, 0, CAT_WAVE_DATA);
-            Array.Copy(int_RR, timeIndex * CAT_WAVE_DATA, MaxRR, 0, CAT_WAVE_DATA);
+            Array.Copy(int_HR, timeIndex * CAT_WAVE_DATA, hourHR, 0, CAT_WAVE_DATA);
+            Array.Copy(int_RR, timeIndex * CAT_WAVE_DATA, hourRR, 0, CAT_WAVE_DATA);
             // Both chart hosts are hidden, so the charts are redrawn and copied into image1 and
             // image2 as bitmaps. Redrawing the day chart raises PostPaint, which moves the hour
             // highlight.
@@ -945,7 +943,7 @@ namespace AiSleepView
             graphHR2.Xstart = 4;
             int[] int_Xpt2 = { 0, 19, 39, 59, 79, 99, 119 };
             string[] str_time2 = { hh + ":00", hh + ":10", hh + ":20", hh + ":30", hh + ":40", hh + ":50", hh2 + ":00" };
-            graphHR2.drawBarGraph(MaxHR, MaxRR, int_Xpt2, str_time2);
+            graphHR2.drawBarGraph(hourHR, hourRR, int_Xpt2, str_time2);
 
             // 行動パターン グラフを画像ファイルに変換してウインドウ表示
             System.Drawing.Bitmap image = new System.Drawing.Bitmap(chartBarGraph2.Width, chartBarGraph2.Height);
@@ -996,8 +994,8 @@ namespace AiSleepView
 
         private void bt_Next_Click(object sender, RoutedEventArgs e)
         {
-            int[] MaxHR = new int[CAT_WAVE_DATA];
-            int[] MaxRR = new int[CAT_WAVE_DATA];
+            int[] hourHR = new int[CAT_WAVE_DATA];
+            int[] hourRR = new int[CAT_WAVE_DATA];
             // With 1440 samples end is 24, so timeIndex stops at 23. For the last hour, Array.Copy
             // needs int_RR to be at least as long as int_HR.
             int end = int_HR.Count() / CAT_WAVE_DATA;
@@ -1010,14 +1008,14 @@ namespace AiSleepView
             if (hh2 > 23)
                 hh2 -= 24;
             tb_hh_rr_time.Text = hh + ":00 ～ " + hh2 + ":00";
-            Array.Copy(int_HR, timeIndex * CAT_WAVE_DATA, MaxHR, 0, CAT_WAVE_DATA);
-            Array.Copy(int_RR, timeIndex * CAT_WAVE_DATA, MaxRR, 0, CAT_WAVE_DATA);
+            Array.Copy(int_HR, timeIndex * CAT_WAVE_DATA, hourHR, 0, CAT_WAVE_DATA);
+            Array.Copy(int_RR, timeIndex * CAT_WAVE_DATA, hourRR, 0, CAT_WAVE_DATA);
             BarGraph graphHR2 = new BarGraph(chartBarGraph2);
             graphHR2.Xmax = 61;
             graphHR2.Xstart = 4;
             int[] int_Xpt2 = { 0, 19, 39, 59, 79, 99, 119 };
             string[] str_time2 = { hh + ":00", hh + ":10", hh + ":20", hh + ":30", hh + ":40", hh + ":50", hh2 + ":00" };
-            graphHR2.drawBarGraph(MaxHR, MaxRR, int_Xpt2, str_time2);
+            graphHR2.drawBarGraph(hourHR, hourRR, int_Xpt2, str_time2);
 
             // 行動パターン グラフを画像ファイルに変換してウインドウ表示
             System.Drawing.Bitmap image = new System.Drawing.Bitmap(chartBarGraph2.Width, chartBarGraph2.Height);
@@ -1065,13 +1063,13 @@ namespace AiSleepView
 
         private void chart_PostPaint(object sender, System.Windows.Forms.DataVisualization.Charting.ChartPaintEventArgs e)
         {
-            System.Drawing.Pen redPen = new System.Drawing.Pen(System.Drawing.Color.Green, 5);
+            System.Drawing.Pen greenPen = new System.Drawing.Pen(System.Drawing.Color.Green, 5);
             System.Drawing.Graphics graphics = e.ChartGraphics.Graphics;
             // The highlight moves 33 pixels per hour: timeIndex 0 gives x 179, and timeIndex 23
             // gives 938.
             int x = 179 + timeIndex * 33;
-            graphics.DrawRectangle(redPen, x, 42, 36, 166);
-            redPen.Dispose();
+            graphics.DrawRectangle(greenPen, x, 42, 36, 166);
+            greenPen.Dispose();
 
             // Without details the page has no sleep band to mark.
             if (cvSleepGph != null)
@@ -1133,8 +1131,8 @@ namespace AiSleepView
             // pixels left of its hour, so timeIndex 2 spans 57 to 90.
             int OneHour = (int)cvSleepGph.Width / 24;
             Rectangle rct = new Rectangle();
-            SolidColorBrush redBrush = new SolidColorBrush(Colors.Green);
-            rct.Stroke = redBrush;
+            SolidColorBrush greenBrush = new SolidColorBrush(Colors.Green);
+            rct.Stroke = greenBrush;
             rct.Width = OneHour + 3;
             rct.Height = cvSleepGph.Height;
             rct.Name = "rect";

@@ -259,8 +259,8 @@ namespace AiSleepView
                     label_1200.VerticalAlignment = VerticalAlignment.Top;
                     label_1200.FontSize = 12;
 
-                    Label label_bellow = new Label();
-                    label_bellow.Content = "|" +
+                    Label label_below = new Label();
+                    label_below.Content = "|" +
                                     "                          |" +
                                     "                          |" +
                                     "                          |" +
@@ -269,12 +269,12 @@ namespace AiSleepView
                                     "                            |" +
                                     "                          |" +
                                     "                          |";
-                    label_bellow.Width = 738;
-                    label_bellow.Height = 31;
-                    label_bellow.Margin = new Thickness(138, 135, 0, 0);
-                    label_bellow.HorizontalAlignment = HorizontalAlignment.Left;
-                    label_bellow.VerticalAlignment = VerticalAlignment.Top;
-                    label_bellow.FontSize = 12;
+                    label_below.Width = 738;
+                    label_below.Height = 31;
+                    label_below.Margin = new Thickness(138, 135, 0, 0);
+                    label_below.HorizontalAlignment = HorizontalAlignment.Left;
+                    label_below.VerticalAlignment = VerticalAlignment.Top;
+                    label_below.FontSize = 12;
 
                     //折れ線グラフの集計値
                     Label label_sleep_header = new Label();
@@ -323,7 +323,7 @@ namespace AiSleepView
                     _targetgrid.Children.Add(_qf);
                     _targetgrid.Children.Add(label_none);
                     _targetgrid.Children.Add(label_1200);
-                    _targetgrid.Children.Add(label_bellow);
+                    _targetgrid.Children.Add(label_below);
                     _targetgrid.Children.Add(label_sleep_header);
                     _targetgrid.Children.Add(lqdiv_header);
                     _targetgrid.Children.Add(ldiv_header);
@@ -537,46 +537,46 @@ namespace AiSleepView
         {
 
             int[] counter = new int[7];
-            bool flg = false;
+            bool measured = false;
 
             for (int index = 0; index < arrtype.Length; index++)
             {
                 if (arrtype[index].Equals("1"))
                 {
                     counter[0]++;
-                    flg = true;
+                    measured = true;
                 }
                 else if (arrtype[index].Equals("2"))
                 {
                     counter[1]++;
-                    flg = true;
+                    measured = true;
                 }
                 else if (arrtype[index].Equals("3"))
                 {
                     counter[2]++;
-                    flg = true;
+                    measured = true;
                 }
                 else if (arrtype[index].Equals("4"))
                 {
                     counter[3]++;
-                    flg = true;
+                    measured = true;
                 }
                 else if (arrtype[index].Equals("5"))
                 {
                     counter[4]++;
-                    flg = true;
+                    measured = true;
                 }
                 else if (arrtype[index].Equals("6"))
                 {
                     counter[5]++;
-                    flg = true;
+                    measured = true;
                 }
                 else if (arrtype[index].Equals("7"))
                 {
                     counter[6]++;
                 }
             }
-            if (flg)
+            if (measured)
             {
                 counter[6] = 0;
             }
@@ -593,7 +593,7 @@ namespace AiSleepView
             int sleeptime = 0;
             int outbed = 0;
 
-            bool flg = false;
+            bool isOutofBed = false;
 
             //正午から翌日の正午までが「1日」のデータになっているので
             //分割して配列へ格納しデータを集計対象に合わせて並び替えているところから開始する
@@ -602,38 +602,38 @@ namespace AiSleepView
                 if (arrSleepData[index].Equals("1"))
                 {
                     sleeptime++;
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("2"))
                 {
                     sleeptime++;
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("3"))
                 {
                     sleeptime++;
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("4"))
                 {
                     sleeptime++;
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("5"))
                 {
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("6"))
                 {
-                    if (!flg)
+                    if (!isOutofBed)
                     {
-                        flg = true;
+                        isOutofBed = true;
                         outbed++;
                     }
                 }
                 else if (arrSleepData[index].Equals("7"))
                 {
-                    flg = false;
+                    isOutofBed = false;
                 }
             }
 
@@ -642,38 +642,38 @@ namespace AiSleepView
                 if (arrSleepData[index].Equals("1"))
                 {
                     sleeptime++;
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("2"))
                 {
                     sleeptime++;
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("3"))
                 {
                     sleeptime++;
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("4"))
                 {
                     sleeptime++;
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("5"))
                 {
-                    flg = false;
+                    isOutofBed = false;
                 }
                 else if (arrSleepData[index].Equals("6"))
                 {
-                    if (!flg)
+                    if (!isOutofBed)
                     {
-                        flg = true;
+                        isOutofBed = true;
                         outbed++;
                     }
                 }
                 else if (arrSleepData[index].Equals("7"))
                 {
-                    flg = false;
+                    isOutofBed = false;
                 }
             }
             sleep_time = sleeptime;
