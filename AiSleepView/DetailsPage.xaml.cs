@@ -287,16 +287,16 @@ namespace AiSleepView
                 LegendLabel7.FontWeight = FontWeights.Bold;
 
                 // 時刻目盛
-                Label qualityLabel = new Label();
+                Label timeLabel = new Label();
                 // The hour labels and the tick bars below are aligned with the 720-pixel band by
                 // spaces. Changing the font size, width or margin shifts them off the hours.
-                qualityLabel.Content = "12:00                   15:00                  18:00                  21:00                  00:00                    03:00                    06:00                   09:00                  12:00";
-                qualityLabel.Width = 760;
-                qualityLabel.Height = 31;
-                qualityLabel.Margin = new Thickness(125, 110, 0, 0);
-                qualityLabel.HorizontalAlignment = HorizontalAlignment.Left;
-                qualityLabel.VerticalAlignment = VerticalAlignment.Top;
-                qualityLabel.FontSize = 12;
+                timeLabel.Content = "12:00                   15:00                  18:00                  21:00                  00:00                    03:00                    06:00                   09:00                  12:00";
+                timeLabel.Width = 760;
+                timeLabel.Height = 31;
+                timeLabel.Margin = new Thickness(125, 110, 0, 0);
+                timeLabel.HorizontalAlignment = HorizontalAlignment.Left;
+                timeLabel.VerticalAlignment = VerticalAlignment.Top;
+                timeLabel.FontSize = 12;
 
                 // 目盛線
                 Label scaleLabel = new Label();
@@ -320,26 +320,26 @@ namespace AiSleepView
                 recordLabel.FontWeight = FontWeights.Bold;
 
                 // 睡眠クオリティ【見出し】
-                Label qualityLabel2 = new Label();
-                qualityLabel2.Content = "睡眠クオリティ";
-                qualityLabel2.Width = 760;
-                qualityLabel2.Height = 31;
-                qualityLabel2.Margin = new Thickness(940, 110, 0, 0);
-                qualityLabel2.HorizontalAlignment = HorizontalAlignment.Left;
-                qualityLabel2.VerticalAlignment = VerticalAlignment.Top;
-                qualityLabel2.FontSize = 9;
-                qualityLabel2.FontWeight = FontWeights.Bold;
+                Label qualityLabel = new Label();
+                qualityLabel.Content = "睡眠クオリティ";
+                qualityLabel.Width = 760;
+                qualityLabel.Height = 31;
+                qualityLabel.Margin = new Thickness(940, 110, 0, 0);
+                qualityLabel.HorizontalAlignment = HorizontalAlignment.Left;
+                qualityLabel.VerticalAlignment = VerticalAlignment.Top;
+                qualityLabel.FontSize = 9;
+                qualityLabel.FontWeight = FontWeights.Bold;
 
                 // ゆらぎ健康度【見出し】
-                Label scaleLabel2 = new Label();
-                scaleLabel2.Content = "ゆらぎ健康度";
-                scaleLabel2.Width = 760;
-                scaleLabel2.Height = 31;
-                scaleLabel2.Margin = new Thickness(1000, 110, 0, 0);
-                scaleLabel2.HorizontalAlignment = HorizontalAlignment.Left;
-                scaleLabel2.VerticalAlignment = VerticalAlignment.Top;
-                scaleLabel2.FontSize = 9;
-                scaleLabel2.FontWeight = FontWeights.Bold;
+                Label fluctuationLabel = new Label();
+                fluctuationLabel.Content = "ゆらぎ健康度";
+                fluctuationLabel.Width = 760;
+                fluctuationLabel.Height = 31;
+                fluctuationLabel.Margin = new Thickness(1000, 110, 0, 0);
+                fluctuationLabel.HorizontalAlignment = HorizontalAlignment.Left;
+                fluctuationLabel.VerticalAlignment = VerticalAlignment.Top;
+                fluctuationLabel.FontSize = 9;
+                fluctuationLabel.FontWeight = FontWeights.Bold;
 
                 gd_target.Children.Add(StjLabel);
                 gd_target.Children.Add(recColor1);
@@ -356,11 +356,11 @@ namespace AiSleepView
                 gd_target.Children.Add(LegendLabel6);
                 gd_target.Children.Add(recColor7);
                 gd_target.Children.Add(LegendLabel7);
-                gd_target.Children.Add(qualityLabel);
+                gd_target.Children.Add(timeLabel);
                 gd_target.Children.Add(scaleLabel);
                 gd_target.Children.Add(recordLabel);
-                gd_target.Children.Add(qualityLabel2);
-                gd_target.Children.Add(scaleLabel2);
+                gd_target.Children.Add(qualityLabel);
+                gd_target.Children.Add(fluctuationLabel);
 
                 // 日付表示
 

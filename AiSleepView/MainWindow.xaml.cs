@@ -414,22 +414,22 @@ namespace AiSleepView
 
                             //合計睡眠時間
                             int sleep_total_hour = 0;
-                            int sleep_total_minit = 0;
+                            int sleep_total_minute = 0;
                             int sleep_time = int.Parse(input.data[targetIndex].SLEEP_TIME) + sleepTotalTime;
                             if (sleep_time >= 60)
                             {
                                 sleep_total_hour = sleep_time / 60;
-                                sleep_total_minit = sleep_time - (sleep_total_hour * 60);
+                                sleep_total_minute = sleep_time - (sleep_total_hour * 60);
                             }
                             else
                             {
-                                sleep_total_minit = sleep_time;
+                                sleep_total_minute = sleep_time;
                             }
                             int outofbed_count = int.Parse(input.data[targetIndex].OUT_BED) + outofBedCount;
 
                             //合計睡眠時間ラベル表示
                             totalTimeLabel.Content = string.Format("{0:D2}", sleep_total_hour) + ":"
-                                                + string.Format("{0:D2}", sleep_total_minit) + "(" + outofbed_count + ")";
+                                                + string.Format("{0:D2}", sleep_total_minute) + "(" + outofbed_count + ")";
                         }
                     }
                 }
@@ -661,9 +661,7 @@ namespace AiSleepView
                         string userNo = boxData.USER_NO;
                         string userName = boxData.USER_NAME;
                         string pulseCount = boxData.PULSE_COUNT;
-                        string pulseImage = boxData.PULSE_STATUS;
                         string breathCount = boxData.BREATHE_COUNT;
-                        string breathImage = boxData.BREATHE_STATUS;
 
                         int status;
                         if (int.Parse(boxData.OUT_OF_BED) == 1)

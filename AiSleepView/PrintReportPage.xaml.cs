@@ -85,11 +85,11 @@ namespace AiSleepView
                     PrintData item = datalist[i];
 
                     //個人IDを取得
-                    String[] devideID = item.ID.Split('_');
+                    String[] divideID = item.ID.Split('_');
                     String userno = "";
-                    if (devideID.Length > 1)
+                    if (divideID.Length > 1)
                     {
-                        userno = devideID[1];
+                        userno = divideID[1];
                     }
 
                     //枠線の設定
@@ -338,11 +338,11 @@ namespace AiSleepView
                         System.DateTime dt = date.Add(ts);
 
                         //日付データ
-                        String DateRange = dt.ToString("MM月/dd日(ddd)");
+                        String dateString = dt.ToString("MM月/dd日(ddd)");
                         String dataDate = dt.ToString("yyyy-MM-dd");
 
                         Label label_day = new Label();
-                        label_day.Content = DateRange;
+                        label_day.Content = dateString;
                         label_day.Width = 125;
                         label_day.Height = 40;
                         label_day.Margin = new Thickness(22, yposition, 0, 0);
@@ -493,15 +493,15 @@ namespace AiSleepView
                             int hour = 0;
                             int minute = 0;
 
-                            int add = int.Parse(jsonReport.data[0].SLEEP_TIME) + sleeptime;
-                            if (add >= 60)
+                            int totalSleepTime = int.Parse(jsonReport.data[0].SLEEP_TIME) + sleeptime;
+                            if (totalSleepTime >= 60)
                             {
-                                hour = add / 60;
-                                minute = add - (hour * 60);
+                                hour = totalSleepTime / 60;
+                                minute = totalSleepTime - (hour * 60);
                             }
                             else
                             {
-                                minute = add;
+                                minute = totalSleepTime;
                             }
                             int outbed = int.Parse(jsonReport.data[0].OUT_BED) + outofbed;
                             _sleeptime.Content = string.Format("{0:D2}", hour) + ":" + string.Format("{0:D2}", minute) + "(" + outbed + ")";
